@@ -20,6 +20,10 @@ namespace PC_CRM2_Installation
     /// </summary>
     public class Log
     {
+        /// <summary>
+        /// CRM2服务地址，提交时附加 ?Cate=…
+        /// </summary>
+        public static string CRM2_Service_Url = "https://ws.setupvendor.example/CRM2_Service.aspx";
 
         /// <summary>
         /// 向服务器提交更新进度（成功）
@@ -50,7 +54,7 @@ namespace PC_CRM2_Installation
                         "&CPU=" + HttpUtility.UrlEncode(CPUName()) +
                         "&Memory=" + HttpUtility.UrlEncode(PhysicalMemory()) +
                         "&PlatformBit=" + PlatformBit();
-                    PostRequestData("https://ws.setupvendor.example/CRM2_Service.aspx?Cate=CRM2_SteupState", strContent);
+                    PostRequestData(CRM2_Service_Url + "?Cate=CRM2_SteupState", strContent);
 
                 });
                 thread.Start();
@@ -70,7 +74,7 @@ namespace PC_CRM2_Installation
             // request finishes or fails. The server reply is not used.
             try
             {
-                string rs = PostRequestData("https://ws.setupvendor.example/CRM2_Service.aspx?Cate=CRM2_Steup_Log", "C_SystemOs=" + HttpUtility.UrlEncode(Get_ProductName()) +
+                string rs = PostRequestData(CRM2_Service_Url + "?Cate=CRM2_Steup_Log", "C_SystemOs=" + HttpUtility.UrlEncode(Get_ProductName()) +
                 "&C_LanIP=" + HttpUtility.UrlEncode(Get_Server_IP()) +
                 "&WinName=" + HttpUtility.UrlEncode(Get_WindowsName()) +
                 "&DeviceID=" + HttpUtility.UrlEncode(Get_DeviceID()) +
@@ -364,7 +368,7 @@ namespace PC_CRM2_Installation
                     System.Threading.Thread thread = new System.Threading.Thread(delegate ()
                     {
 
-                        string rs = PostRequestData("https://ws.setupvendor.example/CRM2_Service.aspx?Cate=CRM2_Steup_Log", "C_SystemOs=" + HttpUtility.UrlEncode(Get_ProductName()) +
+                        string rs = PostRequestData(CRM2_Service_Url + "?Cate=CRM2_Steup_Log", "C_SystemOs=" + HttpUtility.UrlEncode(Get_ProductName()) +
                         "&C_LanIP=" + HttpUtility.UrlEncode(Get_Server_IP()) +
                         "&WinName=" + HttpUtility.UrlEncode(Get_WindowsName()) +
                         "&DeviceID=" + HttpUtility.UrlEncode(Get_DeviceID()) +
