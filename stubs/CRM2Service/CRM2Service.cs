@@ -45,13 +45,9 @@ namespace CRM2Service
                 {
                     context = listener.GetContext();
                 }
-                catch (HttpListenerException)
+                catch (Exception)
                 {
-                    return;
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
+                    return; // closed
                 }
                 string answer = "Not found";
                 context.Response.StatusCode = 404;

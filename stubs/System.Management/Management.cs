@@ -189,10 +189,10 @@ namespace System.Management
             return new ManagementObject(new Dictionary<string, object> { { name, value } });
         }
 
-        /// <summary>The value after "name:" on the first line that starts with name, or null.</summary>
+        /// <summary>The value after ":" on the first "name: value" line, or null.</summary>
         private static string Field(IEnumerable<string> lines, string name)
         {
-            string line = lines.FirstOrDefault(l => l.StartsWith(name + " ") || l.StartsWith(name + ":") || l.StartsWith(name + "\t"));
+            string line = lines.FirstOrDefault(l => l.Split(':')[0].Trim() == name);
             return line == null ? null : line.Substring(line.IndexOf(':') + 1).Trim();
         }
 
