@@ -35,9 +35,12 @@ class Program
         {
             File_Size.DiskList list = size.DisklistCon(disk);
             Console.WriteLine("DisklistCon(" + (disk ?? "null") + "): " + (list == null ? "null" : list.msg + " count " + list.count));
-            foreach (File_Size.DiskCon con in list == null ? new File_Size.DiskCon[0] : list.msgList.ToArray())
+            if (list != null)
             {
-                Console.WriteLine("  " + con.DiskName + " " + con.DiskGb);
+                foreach (File_Size.DiskCon con in list.msgList)
+                {
+                    Console.WriteLine("  " + con.DiskName + " " + con.DiskGb);
+                }
             }
         }
         Console.WriteLine("dirPath_GB(" + path + "): " + size.dirPath_GB(path));

@@ -91,7 +91,6 @@ namespace System.Management
             // "/" stands for C:, and its file-system id is the volume serial.
             values = new Dictionary<string, object>
             {
-                { "DeviceID", "C:" },
                 { "VolumeSerialNumber", Wmi.Run("stat", "-f -c %i /").Trim().ToUpperInvariant() }
             };
         }
