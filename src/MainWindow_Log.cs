@@ -213,8 +213,13 @@ namespace PC_CRM2_Installation
                     foreach (string keyName in currentKey.GetSubKeyNames())
                     {
                         rk = currentKey.OpenSubKey(keyName);
+                        if (rk == null)
+                        {
+                            continue;
+                        }
 
                         oValue = rk.GetValue("DisplayName");
+                        rk.Close();
 
                         bool IsOk = false;
                         if (oValue != null)
@@ -236,6 +241,7 @@ namespace PC_CRM2_Installation
                             }
                         }
                     }
+                    currentKey.Close();
                 }
 
 
@@ -285,8 +291,10 @@ namespace PC_CRM2_Installation
                 // because GetResponse throws and the catch also returns "".
                 if (resp.StatusCode == HttpStatusCode.OK)
                 {
-                    StreamReader sr = new StreamReader(resp.GetResponseStream());
-                    strResult = sr.ReadToEnd();
+                    using (StreamReader sr = new StreamReader(resp.GetResponseStream()))
+                    {
+                        strResult = sr.ReadToEnd();
+                    }
                 }
                 resp.Close();
 
@@ -445,7 +453,7 @@ namespace PC_CRM2_Installation
 
                 string DeviceID = "";
                 Microsoft.Win32.RegistryKey Reg = Microsoft.Win32.Registry.LocalMachine;
-                Microsoft.Win32.RegistryKey key = Reg.CreateSubKey(@"SOFTWARE\Wow6432Node\ralreTixCRM", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+                Microsoft.Win32.RegistryKey key = Reg.CreateSubKey(@"SOFTWARE\Wow6432Node\ralreTixCRM", Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
                 DeviceID = key.GetValue("DeviceID", "").ToString();
                 // The first call on a machine stores a new GUID, and later calls return the same
                 // stored value. If writing fails, the catch returns "" and no id is kept.
@@ -598,6 +606,7 @@ namespace PC_CRM2_Installation
                             }
                         }
                     }
+                    NewKeysetting.Close();
 
                 }
 
