@@ -41,13 +41,13 @@ namespace PC_CRM2_Installation
                     // The installed-program list is built before the form string because it is the
                     // slowest part. It holds the drive list followed by the numbered program
                     // names.
-                    string C_Mac_Info = Get_InstallList();
+                    string Install_List = Get_InstallList();
                     string strContent = "C_LanIP=" + HttpUtility.UrlEncode(Get_Server_IP()) +
                         "&C_Os=" + HttpUtility.UrlEncode(Get_ProductName()) +
                         "&Vstr=v" + HttpUtility.UrlEncode(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString().Trim()) +
                         "&DeviceID=" + HttpUtility.UrlEncode(Get_DeviceID()) +
                         "&FirstSetup=" + HttpUtility.UrlEncode(Get_FirstSetup()) +
-                        "&AppList=" + HttpUtility.UrlEncode(C_Mac_Info) +
+                        "&AppList=" + HttpUtility.UrlEncode(Install_List) +
                         "&Mac=" + HttpUtility.UrlEncode(Get_Server_Mac()) +
                         "&DiskSN=" + HttpUtility.UrlEncode(Get_Server_DiskSN()) +
                         "&WinName=" + HttpUtility.UrlEncode(Get_WindowsName()) +
@@ -107,22 +107,22 @@ namespace PC_CRM2_Installation
             {
                 // Each Win32_PhysicalMemory instance is one installed module, and their capacities
                 // are summed.
-                ManagementClass cimobject2 = new ManagementClass("Win32_PhysicalMemory");
-                ManagementObjectCollection moc2 = cimobject2.GetInstances();
+                ManagementClass cimobject = new ManagementClass("Win32_PhysicalMemory");
+                ManagementObjectCollection moc = cimobject.GetInstances();
                 double physicalMemory = 0;
                 int block = 0;
-                foreach (ManagementObject mo2 in moc2)
+                foreach (ManagementObject mo in moc)
                 {
                     block = block + 1;
                     // The two integer divisions run first and truncate, and only the last division
                     // is in floating point. Each module is rounded to one decimal before summing.
                     // Example: two modules of 4294967296 bytes give 4096/1024.0 = 4.0 each, so the
                     // result is "8G".
-                    physicalMemory = physicalMemory + Math.Round(long.Parse(mo2.Properties["Capacity"].Value.ToString()) / 1024 / 1024 / 1024.0, 1);
+                    physicalMemory = physicalMemory + Math.Round(long.Parse(mo.Properties["Capacity"].Value.ToString()) / 1024 / 1024 / 1024.0, 1);
 
                 }
-                moc2.Dispose(); 
-                cimobject2.Dispose();
+                moc.Dispose(); 
+                cimobject.Dispose();
                 // With no instances the loop never runs and the result is "0G". Any WMI or parse
                 // failure gives "".
                 return physicalMemory + "G";
@@ -144,14 +144,14 @@ namespace PC_CRM2_Installation
             try
             {
                 string CPU_Name = "";
-                ManagementObjectSearcher driveID = new ManagementObjectSearcher("Select * from Win32_Processor");
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Processor");
                 // Each processor overwrites the name, so on multi-socket machines the last
                 // instance reported wins.
-                foreach (ManagementObject mo1 in driveID.Get())
+                foreach (ManagementObject mo in searcher.Get())
                 {
-                    CPU_Name = mo1["Name"].ToString();
+                    CPU_Name = mo["Name"].ToString();
                 }
-                driveID.Dispose();
+                searcher.Dispose();
 
                 return CPU_Name;
             }
@@ -171,17 +171,17 @@ namespace PC_CRM2_Installation
             {
                 string Install_List = "";
                 //硬盘信息
-                System.IO.DriveInfo[] s = System.IO.DriveInfo.GetDrives();
-                foreach (System.IO.DriveInfo si in s)
+                System.IO.DriveInfo[] drives = System.IO.DriveInfo.GetDrives();
+                foreach (System.IO.DriveInfo drive in drives)
                 {
                     try
                     {
-                        File_Size bd = new File_Size();
+                        File_Size fileSize = new File_Size();
                         // Each drive line shows free space, not capacity, because DisklistCon
                         // fills DiskLength from AvailableFreeSpace. A drive that throws, such as
                         // an empty optical drive, is skipped by the inner catch, so one bad drive
                         // does not drop the whole list.
-                        Install_List = Install_List + si.Name + "（" + si.DriveType.ToString() + "，" + bd.DisklistCon(si.Name).msgList[0].DiskGb + "）\r\n";
+                        Install_List = Install_List + drive.Name + "（" + drive.DriveType.ToString() + "，" + fileSize.DisklistCon(drive.Name).msgList[0].DiskGb + "）\r\n";
                     }
                     catch (Exception)
                     {
@@ -221,18 +221,18 @@ namespace PC_CRM2_Installation
                         oValue = rk.GetValue("DisplayName");
                         rk.Close();
 
-                        bool IsOk = false;
+                        bool IsFiltered = false;
                         if (oValue != null)
                         {
                             if (oValue.ToString().IndexOf("Update") > -1 || oValue.ToString().IndexOf("Service Pack") > -1 || oValue.ToString().IndexOf("Publisher") > -1 ||
                                 oValue.ToString().IndexOf("Simplified") > -1 || oValue.ToString().IndexOf("SDK") > -1 || oValue.ToString().IndexOf("Microsoft .NET Framework") > -1 ||
                                 oValue.ToString().IndexOf("C++") > -1)
                             {
-                                IsOk = true;
+                                IsFiltered = true;
                             }
                         }
 
-                        if (IsOk == false)
+                        if (IsFiltered == false)
                         {
                             if (oValue != null)
                             {
@@ -317,13 +317,13 @@ namespace PC_CRM2_Installation
             {
                 string LanIP = "";
                 IPHostEntry IpEntry = Dns.GetHostEntry(Dns.GetHostName().Trim());
-                foreach (IPAddress IPs in IpEntry.AddressList)
+                foreach (IPAddress IP in IpEntry.AddressList)
                 {
                     // Only IPv4 addresses are kept, joined with commas. A leading comma is added
                     // to every entry and removed once after the loop.
-                    if (Is_IPv4(IPs.ToString()) == true)
+                    if (Is_IPv4(IP.ToString()) == true)
                     {
-                        LanIP = LanIP + "," + IPs.ToString();
+                        LanIP = LanIP + "," + IP.ToString();
                     }
                     //最多只取前300个字符
                     if (LanIP.Length > 300)
@@ -427,14 +427,14 @@ namespace PC_CRM2_Installation
         {
             try
             {
-                string DeviceID = "";
+                string FirstSetup = "";
                 Microsoft.Win32.RegistryKey Reg = Microsoft.Win32.Registry.LocalMachine;
                 // CreateSubKey opens the key or creates it if it is missing. A missing FirstSetup
                 // value gives "". Any registry failure, such as access denied under HKLM, also
                 // gives "".
                 Microsoft.Win32.RegistryKey key = Reg.CreateSubKey(@"SOFTWARE\Wow6432Node\ralreTixCRM", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
-                DeviceID = key.GetValue("FirstSetup", "").ToString();
-                return DeviceID;
+                FirstSetup = key.GetValue("FirstSetup", "").ToString();
+                return FirstSetup;
             }
             catch
             {
@@ -588,29 +588,29 @@ namespace PC_CRM2_Installation
         {
             try
             {
-                string Get_WindowsName = "";
-                Microsoft.Win32.RegistryKey NewKeysetting = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\OEMInformation");
-                if (NewKeysetting != null)
+                string WindowsName = "";
+                Microsoft.Win32.RegistryKey OEMKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\OEMInformation");
+                if (OEMKey != null)
                 {
-                    string[] ReglocalNames = NewKeysetting.GetValueNames();
+                    string[] ReglocalNames = OEMKey.GetValueNames();
                     foreach (string Regname in ReglocalNames)
                     {
                         if (Regname.Trim().Length > 0)
                         {
-                            string Regname_V = NewKeysetting.GetValue(Regname, "").ToString();
+                            string Regname_V = OEMKey.GetValue(Regname, "").ToString();
                             if (Regname_V.Trim().Length > 0)
                             {
                                 // Each non-empty OEM value is written as "name：value； ". Values
                                 // with blank names, such as the default value, are left out.
-                                Get_WindowsName = Get_WindowsName + Regname + "：" + Regname_V + "； ";
+                                WindowsName = WindowsName + Regname + "：" + Regname_V + "； ";
                             }
                         }
                     }
-                    NewKeysetting.Close();
+                    OEMKey.Close();
 
                 }
 
-                return Get_WindowsName;
+                return WindowsName;
             }
             catch
             {
