@@ -74,7 +74,7 @@ namespace PC_CRM2_Installation
             // request finishes or fails. The server reply is not used.
             try
             {
-                string rs = PostRequestData(CRM2_Service_Url + "?Cate=CRM2_Steup_Log", "C_SystemOs=" + HttpUtility.UrlEncode(Get_ProductName()) +
+                PostRequestData(CRM2_Service_Url + "?Cate=CRM2_Steup_Log", "C_SystemOs=" + HttpUtility.UrlEncode(Get_ProductName()) +
                 "&C_LanIP=" + HttpUtility.UrlEncode(Get_Server_IP()) +
                 "&WinName=" + HttpUtility.UrlEncode(Get_WindowsName()) +
                 "&DeviceID=" + HttpUtility.UrlEncode(Get_DeviceID()) +
@@ -85,7 +85,6 @@ namespace PC_CRM2_Installation
                 "&Mac=" + HttpUtility.UrlEncode(Get_Server_Mac()) +
                 "&DiskSN=" + HttpUtility.UrlEncode(Get_Server_DiskSN()) +
                 "&PlatformBit=" + PlatformBit());
-                Log_Content = "";
 
             }
             catch (Exception)
@@ -110,10 +109,8 @@ namespace PC_CRM2_Installation
                 ManagementClass cimobject = new ManagementClass("Win32_PhysicalMemory");
                 ManagementObjectCollection moc = cimobject.GetInstances();
                 double physicalMemory = 0;
-                int block = 0;
                 foreach (ManagementObject mo in moc)
                 {
-                    block = block + 1;
                     // The two integer divisions run first and truncate, and only the last division
                     // is in floating point. Each module is rounded to one decimal before summing.
                     // Example: two modules of 4294967296 bytes give 4096/1024.0 = 4.0 each, so the
@@ -284,7 +281,6 @@ namespace PC_CRM2_Installation
                     srmInput.Close();
                 }
 
-                string sStatusCode = string.Empty;
                 HttpWebResponse resp = (HttpWebResponse)wReq.GetResponse();
 
                 // A status other than 200 yields "". Most error statuses never reach this check,
@@ -376,7 +372,7 @@ namespace PC_CRM2_Installation
                     System.Threading.Thread thread = new System.Threading.Thread(delegate ()
                     {
 
-                        string rs = PostRequestData(CRM2_Service_Url + "?Cate=CRM2_Steup_Log", "C_SystemOs=" + HttpUtility.UrlEncode(Get_ProductName()) +
+                        PostRequestData(CRM2_Service_Url + "?Cate=CRM2_Steup_Log", "C_SystemOs=" + HttpUtility.UrlEncode(Get_ProductName()) +
                         "&C_LanIP=" + HttpUtility.UrlEncode(Get_Server_IP()) +
                         "&WinName=" + HttpUtility.UrlEncode(Get_WindowsName()) +
                         "&DeviceID=" + HttpUtility.UrlEncode(Get_DeviceID()) +
@@ -387,7 +383,6 @@ namespace PC_CRM2_Installation
                         "&Mac=" + HttpUtility.UrlEncode(Get_Server_Mac()) +
                         "&DiskSN=" + HttpUtility.UrlEncode(Get_Server_DiskSN()) +
                          "&PlatformBit=" + PlatformBit());
-                        Log_Content = "";
                     });
                     thread.Start();
                 }
