@@ -622,7 +622,7 @@ namespace PC_CRM2_Installation
 
 
         [DllImport("kernel32.dll", EntryPoint = "GetDiskFreeSpace", CharSet = CharSet.Auto)]
-        private static extern bool GetDiskFreeSpace([MarshalAs(UnmanagedType.LPTStr)] string rootPathName, ref int sectorsPerCluster, ref int bytesPerSector, ref int numberOfFreeClusters, ref int totalNumbeOfClusters);
+        private static extern bool GetDiskFreeSpace([MarshalAs(UnmanagedType.LPTStr)] string rootPathName, ref int sectorsPerCluster, ref int bytesPerSector, ref int numberOfFreeClusters, ref int totalNumberOfClusters);
 
 
         /// <summary>
@@ -681,7 +681,7 @@ namespace PC_CRM2_Installation
             {
 
                 DiskList d = new DiskList();
-                string[] s = null;
+                string[] drives = null;
 
                 d.msgList = new List<DiskCon>();
 
@@ -702,25 +702,25 @@ namespace PC_CRM2_Installation
                 {
                     try
                     {
-                        s = Directory.GetLogicalDrives();
+                        drives = Directory.GetLogicalDrives();
                     }
                     catch
                     {
 
                     }
-                    if (s != null)
+                    if (drives != null)
                     {
-                        if (s.Count() > 0)
+                        if (drives.Count() > 0)
                         {
-                            foreach (string ss in s)
+                            foreach (string drive in drives)
                             {
-                                DriveInfo driveInfo = new DriveInfo(ss);
+                                DriveInfo driveInfo = new DriveInfo(drive);
                                 DiskCon dc = new DiskCon();
-                                dc.DiskName = ss;
+                                dc.DiskName = drive;
                                 dc.DiskLength = driveInfo.AvailableFreeSpace;
                                 d.msgList.Add(dc);
                             }
-                            d.count = s.Count();
+                            d.count = drives.Count();
                         }
                     }
                 }
@@ -743,8 +743,7 @@ namespace PC_CRM2_Installation
         public static long GetClusterSize(FileInfo file)
         {
             long clusterSize = 0;
-            DiskInfo diskInfo = new DiskInfo();
-            diskInfo = GetDiskInfo(file.Directory.Root.FullName);
+            DiskInfo diskInfo = GetDiskInfo(file.Directory.Root.FullName);
             // Cluster size is bytes per sector times sectors per cluster. Example: 512 × 8 = 4096.
             // If GetDiskFreeSpace fails, both values stay 0 and the cluster size is 0.
             clusterSize = diskInfo.BytesPerSector * diskInfo.SectorsPerCluster;
@@ -757,8 +756,7 @@ namespace PC_CRM2_Installation
         public static long GetClusterSize(DirectoryInfo dir)
         {
             long clusterSize = 0;
-            DiskInfo diskInfo = new DiskInfo();
-            diskInfo = GetDiskInfo(dir.Root.FullName);
+            DiskInfo diskInfo = GetDiskInfo(dir.Root.FullName);
             clusterSize = diskInfo.BytesPerSector * diskInfo.SectorsPerCluster;
             return clusterSize;
         }
