@@ -97,7 +97,7 @@ namespace PC_CRM2_Installation
 
 
         /// <summary>
-        /// 最货物理内存总容量
+        /// 获取物理内存总容量
         /// </summary>
         /// <returns></returns>
         public string PhysicalMemory()
